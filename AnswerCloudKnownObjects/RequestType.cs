@@ -1,0 +1,10 @@
+namespace AnswerCloudKnownObjects.enums
+{
+    public enum RequestType
+    {
+        ReloadIndexBladeCatogoryMap,
+        UpdateClassifier,
+        classifier_httpsetup,
+        TrainClassifier
+    }
+}
