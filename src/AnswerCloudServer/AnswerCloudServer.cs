@@ -4,6 +4,7 @@ using System.Data;
 using AnswerCloudKnownObjects;
 using AnswerCloudKnownObjects.Interfaces;
 using AnswerCloudServer.DynamicUpdate;
+using enums = AnswerCloudKnownObjects.enums;
 
 
 
