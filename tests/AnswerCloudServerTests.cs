@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.IO;
+using System.ServiceModel;
 using AnswerCloudKnownObjects.enums;
+using AnswerCloudKnownObjects.Interfaces;
 using AnswerCloudKnownObjects.SearchIndex;
 using AnswerCloudServer.DynamicUpdate;
 using Xunit;
@@ -105,6 +107,24 @@ namespace AnswerCloudTests
             finally
             {
                 File.Move(MapFile + ".away", MapFile);
+            }
+        }
+
+        [Fact]
+        public void TheHostServesGetServiceDataAndDoNothingOverWcf()
+        {
+            const string address = "http://localhost:8734/AnswerCloudServer";
+            var host = IisHost.Program.Open(address);
+            try
+            {
+                var channel = new ChannelFactory<IAnswerCloudServer>(new BasicHttpBinding(), address).CreateChannel();
+
+                Assert.Equal("billing", FirstRow(channel.GetServiceData(RequestType.TrainClassifier, "billing", "How do I pay?"))[0]);
+                channel.DoNothing();
+            }
+            finally
+            {
+                host.Close();
             }
         }
     }
