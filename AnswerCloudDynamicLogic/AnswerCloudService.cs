@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
+using AnswerCloudKnownObjects;
 using AnswerCloudKnownObjects.enums;
 using AnswerCloudKnownObjects.SearchIndex;
 
@@ -33,7 +34,7 @@ namespace AnswerCloudDynamicLogic
                         table.Columns.Add("Status");
                         table.Columns.Add("Examples", typeof(int));
                         table.Rows.Add("stopped", ExamplesOfCategory.Values.Sum());
-                        return ToDataSet(table);
+                        return StatUtil.ToDataSet(table);
                     }
                     throw new ArgumentException("Unknown classifier_httpsetup command: " + parms[0]);
                 default:
@@ -71,14 +72,7 @@ namespace AnswerCloudDynamicLogic
             table.Columns.Add("Blades");
             foreach (string category in WordsOfCategory.Keys)
                 table.Rows.Add(category, ExamplesOfCategory[category], WordsOfCategory[category].Count, string.Join(",", Indexes.BladesOfCategory(category)));
-            return ToDataSet(table);
-        }
-
-        private static DataSet ToDataSet(DataTable table)
-        {
-            var data = new DataSet();
-            data.Tables.Add(table);
-            return data;
+            return StatUtil.ToDataSet(table);
         }
     }
 }

@@ -27,6 +27,11 @@ namespace AnswerCloudKnownObjects
             table.Columns.Add("Status");
             table.Columns.Add("Message");
             table.Rows.Add(status, message);
+            return ToDataSet(table);
+        }
+
+        public static DataSet ToDataSet(DataTable table)
+        {
             var data = new DataSet();
             data.Tables.Add(table);
             return data;
