@@ -55,10 +55,11 @@ namespace AnswerCloudTests
             try
             {
                 Assert.Equal("OK", FirstRow(Send(RequestType.UpdateClassifier, "billing", "How do I pay?"))[0]);
+                var trained = (DynamicInvoke.DynaClassInfo)DynamicInvoke.ClassReferences[DynamicInvoke.LastLoadedAssemblyName];
+                Assert.EndsWith("AnswerClowdDynamicLogic9.dll", trained.type.Assembly.Location);
 
                 Assert.Equal(new object[] { "stopped", 1 }, FirstRow(Send(RequestType.classifier_httpsetup, "classifier_hotupdate_stop")));
-                var answered = (DynamicInvoke.DynaClassInfo)DynamicInvoke.ClassReferences[DynamicInvoke.LastLoadedAssemblyName];
-                Assert.EndsWith("AnswerClowdDynamicLogic9.dll", answered.type.Assembly.Location);
+                Assert.Same(trained, DynamicInvoke.ClassReferences[DynamicInvoke.LastLoadedAssemblyName]);
             }
             finally
             {

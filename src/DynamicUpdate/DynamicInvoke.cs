@@ -49,6 +49,7 @@ namespace DynamicUpdate
                 // Records the file name up to its first dot, e.g. "AnswerClowdDynamicLogic7.dll"
                 // gives "AnswerClowdDynamicLogic7".
                 LastLoadedAssemblyName = fileName.Split('.')[0];
+                AssemblyName = LastLoadedAssemblyName;
 
                 if (!AssemblyReferences.ContainsKey(AssemblyName))
                 {

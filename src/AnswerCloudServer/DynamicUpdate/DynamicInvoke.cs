@@ -17,8 +17,8 @@ namespace AnswerCloudServer.DynamicUpdate
     public class DynamicInvoke
     {
         /// <summary>
-        /// Both tables are keyed by the assembly name passed in, not the file actually loaded, and
-        /// are shared by every request with no locking.
+        /// Both tables are keyed by the name of the file actually loaded, and are shared by every
+        /// request with no locking.
         /// </summary>
         public static Hashtable AssemblyReferences = new Hashtable();
         public static Hashtable ClassReferences=new Hashtable();
@@ -48,6 +48,7 @@ namespace AnswerCloudServer.DynamicUpdate
                 // Keeps the text after the last backslash and before its first dot, e.g.
                 // "C:\app\bin\AnswerClowdDynamicLogic7.dll" gives "AnswerClowdDynamicLogic7".
                 LastLoadedAssemblyName= s.Split('\\')[s.Split('\\').Length-1].Split('.')[0];
+                AssemblyName = LastLoadedAssemblyName;
                 //load assembly
                 Assembly a;
                 if(!AssemblyReferences.ContainsKey(AssemblyName)) {
