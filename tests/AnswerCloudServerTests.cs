@@ -51,12 +51,13 @@ namespace AnswerCloudTests
         {
             string searchEngins = Path.Combine(BaseDirectory, "SearchEngins");
             Directory.CreateDirectory(searchEngins);
-            File.Copy(Path.Combine(BaseDirectory, "AnswerClowdDynamicLogic.dll"), Path.Combine(searchEngins, "AnswerClowdDynamicLogic9.dll"), true);
+            // A dated number: joined with the base folder's digits (net48) it would overflow an int.
+            File.Copy(Path.Combine(BaseDirectory, "AnswerClowdDynamicLogic.dll"), Path.Combine(searchEngins, "AnswerClowdDynamicLogic20261214.dll"), true);
             try
             {
                 Assert.Equal("OK", FirstRow(Send(RequestType.UpdateClassifier, "billing", "How do I pay?"))[0]);
                 var trained = (DynamicInvoke.DynaClassInfo)DynamicInvoke.ClassReferences[DynamicInvoke.LastLoadedAssemblyName];
-                Assert.EndsWith("AnswerClowdDynamicLogic9.dll", trained.type.Assembly.Location);
+                Assert.EndsWith("AnswerClowdDynamicLogic20261214.dll", trained.type.Assembly.Location);
 
                 Assert.Equal(new object[] { "stopped", 1 }, FirstRow(Send(RequestType.classifier_httpsetup, "classifier_hotupdate_stop")));
                 Assert.Same(trained, DynamicInvoke.ClassReferences[DynamicInvoke.LastLoadedAssemblyName]);

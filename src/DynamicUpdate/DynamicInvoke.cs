@@ -92,10 +92,9 @@ namespace DynamicUpdate
                     int latestNumber = -1;
                     foreach (var fileNameAndPath in filesArr)
                     {
-                        // All digits in the full path are joined, folder digits included, so
-                        // "Logic12.dll" gives 12; a long digit run can overflow int.Parse and
-                        // throw.
-                        var fileNumberString = GetNumberFromString(fileNameAndPath);
+                        // All digits in the file name are joined, so "Logic12.dll" gives 12; a
+                        // long digit run can overflow int.Parse and throw.
+                        var fileNumberString = GetNumberFromString(System.IO.Path.GetFileName(fileNameAndPath));
                         // Files with equal numbers keep the first one found, and a file without
                         // digits scores 0, which still beats the starting -1.
                         if (fileNumberString > latestNumber)

@@ -94,10 +94,9 @@ namespace AnswerCloudServer.DynamicUpdate
                         int selectednumb = -1;
                         foreach (string f in l)
                         {
-                            // Every digit in the full path counts, folder digits included, so
-                            // "Logic12.dll" ranks as 12 and beats "Logic9.dll"; a file with no
-                            // digits scores 0.
-                            int nsum = GetNumberFromString(f);
+                            // Every digit in the file name counts, so "Logic12.dll" ranks as 12
+                            // and beats "Logic9.dll"; a file with no digits scores 0.
+                            int nsum = GetNumberFromString(Path.GetFileName(f));
                             if (nsum > selectednumb)
                             { FileName = f; selectednumb = nsum; }
                         }
