@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using System.Collections;
 using System.Configuration;
+using System.Runtime.CompilerServices;
 using AnswerCloudDynamicLogic;
 using AnswerCloudKnownObjects.enums;
 
@@ -15,6 +16,7 @@ namespace DynamicUpdate
 
         public static string LastLoadedAssemblyName = "velvaniaSearchLogic";
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void Clear()
         {
             AssemblyReferences.Clear();
@@ -35,6 +37,7 @@ namespace DynamicUpdate
                 ClassObject = c;
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static DynaClassInfo GetClassReference(string AssemblyName, string ClassName)
         {
 

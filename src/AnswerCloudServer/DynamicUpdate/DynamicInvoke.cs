@@ -7,6 +7,7 @@ namespace AnswerCloudServer.DynamicUpdate
     using System.Diagnostics;
     using System.IO;
     using System.Reflection;
+    using System.Runtime.CompilerServices;
     using System.Runtime.Remoting;
     using AnswerCloudKnownObjects;
     using AnswerCloudDynamicLogic;
@@ -18,7 +19,7 @@ namespace AnswerCloudServer.DynamicUpdate
     {
         /// <summary>
         /// Both tables are keyed by the name of the file actually loaded, and are shared by every
-        /// request with no locking.
+        /// request; GetClassReference and Clear take turns on them.
         /// </summary>
         public static Hashtable AssemblyReferences = new Hashtable();
         public static Hashtable ClassReferences=new Hashtable();
@@ -36,10 +37,12 @@ namespace AnswerCloudServer.DynamicUpdate
                 ClassObject = c;
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void Clear() { 
             AssemblyReferences.Clear();
             ClassReferences.Clear();
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static DynaClassInfo GetClassReference(string AssemblyName, string ClassName) {
 
             if (!ClassReferences.ContainsKey(AssemblyName)) { 
