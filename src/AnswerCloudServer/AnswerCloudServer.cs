@@ -39,13 +39,13 @@ namespace AnswerCloudServer
                 if (RequestType == AnswerCloudKnownObjects.enums.RequestType.UpdateClassifier) { 
                     
                     //stop the training
-                    var d=(DataSet)DynamicInvoke.InvokeMethod(DynamicInvoke.LastLoadedAssemblyName, "AnswerCloudService", "GetServiceData", new object[] { enums.RequestType.classifier_httpsetup, new object[] { "classifier_hotupdate_stop" } });
+                    DynamicInvoke.InvokeMethod(DynamicInvoke.LastLoadedAssemblyName, "AnswerCloudService", "GetServiceData", new object[] { enums.RequestType.classifier_httpsetup, new object[] { "classifier_hotupdate_stop" } });
                     // Clearing the caches makes the next call rescan for the highest-numbered
                     // library file and load it, so training runs on the newest logic.
                     DynamicInvoke.Clear();//build new reference to new classifier ocde
 
                     //retrain with new code
-                    var d2 = (DataSet)DynamicInvoke.InvokeMethod(DynamicInvoke.LastLoadedAssemblyName, "AnswerCloudService", "GetServiceData", new object[] { enums.RequestType.TrainClassifier, parms });
+                    DynamicInvoke.InvokeMethod(DynamicInvoke.LastLoadedAssemblyName, "AnswerCloudService", "GetServiceData", new object[] { enums.RequestType.TrainClassifier, parms });
                     // The results of the stop and train calls are discarded; success is reported
                     // whenever neither call throws.
                     return StatUtil.OKDataset();
@@ -53,10 +53,7 @@ namespace AnswerCloudServer
 
 
 
-                DataSet data = new DataSet();
-                data = (DataSet)DynamicInvoke.InvokeMethod(DynamicInvoke.LastLoadedAssemblyName, "AnswerCloudService", "GetServiceData", new object[] { RequestType, parms });
-
-                return data;
+                return (DataSet)DynamicInvoke.InvokeMethod(DynamicInvoke.LastLoadedAssemblyName, "AnswerCloudService", "GetServiceData", new object[] { RequestType, parms });
             }
 
             catch (Exception ex)

@@ -131,15 +131,11 @@ namespace DynamicUpdate
 
         public static object InvokeMethod(DynaClassInfo ci, string MethodName, object[] args)
         {
-            object res;
-
-            res = ci.type.InvokeMember(MethodName,
+            return ci.type.InvokeMember(MethodName,
               BindingFlags.InvokeMethod,
               null,
               ci.ClassObject,
               args);
-
-            return res;
         }
 
         public static object InvokeMethod(string AssemblyName, string ClassName, string MethodName, object[] args)

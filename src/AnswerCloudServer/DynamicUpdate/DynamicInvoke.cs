@@ -92,7 +92,6 @@ namespace AnswerCloudServer.DynamicUpdate
                     var l = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + paths[i], "AnswerClowdDynamicLogic*.dll");
                     if (l.Length > 0)
                     {
-                        DateTime CurrentDate = new DateTime(0);
                         string FileName = "";
                         int selectednumb = -1;
                         foreach (string f in l)
@@ -147,13 +146,11 @@ namespace AnswerCloudServer.DynamicUpdate
         private static object  InvokeMethod(DynaClassInfo ci, string MethodName, object[] args)
         {
 
-                object  x =
-                  ci.type.InvokeMember(MethodName,
+                return ci.type.InvokeMember(MethodName,
                                  BindingFlags.InvokeMethod,
                                  null,
                                  ci.ClassObject,
                                  args);
-                return x;
         }
 
     }
