@@ -42,7 +42,7 @@ namespace AnswerCloudServer
                     DynamicInvoke.InvokeMethod(DynamicInvoke.LastLoadedAssemblyName, "AnswerCloudService", "GetServiceData", new object[] { enums.RequestType.classifier_httpsetup, new object[] { "classifier_hotupdate_stop" } });
                     // Clearing the caches makes the next call rescan for the highest-numbered
                     // library file and load it, so training runs on the newest logic.
-                    DynamicInvoke.Clear();//build new reference to new classifier ocde
+                    DynamicInvoke.Clear();//build new reference to new classifier code
 
                     //retrain with new code
                     DynamicInvoke.InvokeMethod(DynamicInvoke.LastLoadedAssemblyName, "AnswerCloudService", "GetServiceData", new object[] { enums.RequestType.TrainClassifier, parms });
