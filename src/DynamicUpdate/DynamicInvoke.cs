@@ -97,13 +97,13 @@ namespace DynamicUpdate
                     {
                         // All digits in the file name are joined, so "Logic12.dll" gives 12; a
                         // long digit run can overflow int.Parse and throw.
-                        var fileNumberString = GetNumberFromString(System.IO.Path.GetFileName(fileNameAndPath));
+                        var fileNumber = GetNumberFromString(System.IO.Path.GetFileName(fileNameAndPath));
                         // Files with equal numbers keep the first one found, and a file without
                         // digits scores 0, which still beats the starting -1.
-                        if (fileNumberString > latestNumber)
+                        if (fileNumber > latestNumber)
                         {
                             latestDLLnameAndPath = fileNameAndPath;
-                            latestNumber = fileNumberString;
+                            latestNumber = fileNumber;
                         }
                     }
                     return latestDLLnameAndPath;

@@ -46,7 +46,7 @@ namespace AnswerCloudServer.DynamicUpdate
         public static DynaClassInfo GetClassReference(string AssemblyName, string ClassName) {
 
             if (!ClassReferences.ContainsKey(AssemblyName)) { 
-                //get location of lastet dll
+                //get location of latest dll
                 var s = GetLatestDLL();
                 // Keeps the text after the last backslash and before its first dot, e.g.
                 // "C:\app\bin\AnswerClowdDynamicLogic7.dll" gives "AnswerClowdDynamicLogic7".
@@ -89,18 +89,18 @@ namespace AnswerCloudServer.DynamicUpdate
             {
                 if (Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + paths[i]))
                 {
-                    var l = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + paths[i], "AnswerClowdDynamicLogic*.dll");
-                    if (l.Length > 0)
+                    var filesArr = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + paths[i], "AnswerClowdDynamicLogic*.dll");
+                    if (filesArr.Length > 0)
                     {
                         string FileName = "";
                         int selectednumb = -1;
-                        foreach (string f in l)
+                        foreach (string f in filesArr)
                         {
                             // Every digit in the file name counts, so "Logic12.dll" ranks as 12
                             // and beats "Logic9.dll"; a file with no digits scores 0.
-                            int nsum = GetNumberFromString(Path.GetFileName(f));
-                            if (nsum > selectednumb)
-                            { FileName = f; selectednumb = nsum; }
+                            int fileNumber = GetNumberFromString(Path.GetFileName(f));
+                            if (fileNumber > selectednumb)
+                            { FileName = f; selectednumb = fileNumber; }
                         }
                         return FileName;
                     }
@@ -127,7 +127,7 @@ namespace AnswerCloudServer.DynamicUpdate
         }
 
         public static object InvokeMethod(string AssemblyName,string ClassName, string MethodName,object[] args ) {
-            AnswerCloudKnownObjects.enums.RequestType i = (AnswerCloudKnownObjects.enums.RequestType)Enum.Parse(typeof(AnswerCloudKnownObjects.enums.RequestType), args[0].ToString());
+            AnswerCloudKnownObjects.enums.RequestType reqType = (AnswerCloudKnownObjects.enums.RequestType)Enum.Parse(typeof(AnswerCloudKnownObjects.enums.RequestType), args[0].ToString());
             object[] parms = (object[])args[1];
             
             // A missing setting, or the value "false" in any case, selects the compiled-in
@@ -140,7 +140,7 @@ namespace AnswerCloudServer.DynamicUpdate
                 return InvokeMethod(ci, MethodName, args);
             }
             else {
-                return new AnswerCloudService().GetServiceData(i, parms);
+                return new AnswerCloudService().GetServiceData(reqType, parms);
             }
         }
         private static object  InvokeMethod(DynaClassInfo ci, string MethodName, object[] args)
